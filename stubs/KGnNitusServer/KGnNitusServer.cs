@@ -109,7 +109,7 @@ namespace KGnNitusServer
         public object AS_GetProviderNames()
         {
             Call(nameof(AS_GetProviderNames));
-            lock (records) return Packet(records.Where(r => r.Value.Count > 0).Select(r => r.Key));
+            lock (records) return Packet(records.Keys);
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
