@@ -60,7 +60,7 @@ namespace KGnNitusBD
         #region util
 
         /// <summary>
-        /// Each call builds a new channel and replaces the old one. The values are stored first so
+        /// Each call releases the old channel and builds a new one. The values are stored first so
         /// that later re-logins use them.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
@@ -68,6 +68,7 @@ namespace KGnNitusBD
 
             g_valueA = valueA;
             g_valueB = valueB;
+            this.Dispose();
             com = new ServiceWrapper<IKGnNitusWCF>(valueA, valueB).Channel;
 
         }
@@ -79,8 +80,9 @@ namespace KGnNitusBD
         #endregion
 
         /// <summary>
-        /// Retries once after re-login on a lost connection or timeout. An exception thrown by the
-        /// retry is not caught here and reaches the caller as is.
+        /// Retries once after re-login on a lost connection. A timeout is reported with the
+        /// inactivity message and not retried, since the server may already have applied the update.
+        /// An exception thrown by the retry is not caught here and reaches the caller as is.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -105,12 +107,10 @@ namespace KGnNitusBD
                 return retorno2 ?? DBNull.Value;
 
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException tex)
             {
                 //Session Timeout
-                this.InicializaServer();
-                var retorno3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return retorno3 ?? DBNull.Value;
+                throw new COMException(tex.GetType().FullName + this.Message);
             }
             catch (System.Exception ex)
             {
@@ -594,8 +594,9 @@ namespace KGnNitusBD
         }
 
         /// <summary>
-        /// The only Metodos call that re-logs in and retries once, on both a lost connection and a
-        /// timeout. An exception from the retry reaches the caller unwrapped.
+        /// The only Metodos call that re-logs in and retries once, on a lost connection. A timeout
+        /// is reported with the inactivity message and not retried, since the statement may already
+        /// have run. An exception from the retry reaches the caller unwrapped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -622,15 +623,10 @@ namespace KGnNitusBD
                 pDataOUT = pDataOUT_Tmp2;
                 return iRetorno2;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException tex)
             {
                 //Session Timeout
-                this.InicializaServer();
-                object[] tmpData3 = (object[])pDataIN;
-                object[] pDataOUT_Tmp3;
-                int iRetorno3 = com.EjecutarSQL(tmpData3, out pDataOUT_Tmp3, out pStError);
-                pDataOUT = pDataOUT_Tmp3;
-                return iRetorno3;
+                throw new COMException(tex.GetType().FullName + "  " + this.Message);
             }
             catch (System.Exception ex)
             {

@@ -52,7 +52,6 @@ namespace KGnNitusBD.Tests
         /// </summary>
         void LoseConnection(params string[] logins)
         {
-            kgnNitus.Dispose();
             kgnNitus.Set_Appserver("localhost", port.ToString());
             Login();
             host.Close();
@@ -158,10 +157,6 @@ namespace KGnNitusBD.Tests
             object parameters = new object[] { 1 };
             Assert.IsType<byte[]>(GetRecords("Lost" + port, out recsOut, ref parameters));
             Assert.Equal("", parameters);
-            LoseConnection("ana=secreto");
-            object dataOut;
-            string error;
-            Assert.Equal(1, kgnNitus.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
         }
 
         [Fact]
@@ -175,8 +170,14 @@ namespace KGnNitusBD.Tests
             LoseConnection("ana=secreto");
             object parameters = "", ownerData = "";
             Assert.Throws<COMException>(() => kgnNitus.AS_Execute("P", "UPDATE", ref parameters, ref ownerData));
+            // Mono reports a lost connection as a timeout, after which a write may have been applied.
+            LoseConnection("ana=secreto");
+            int errorCount;
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => kgnNitus.AS_ApplyUpdates("P", Encoding.UTF8.GetBytes("1;Ana"), -1, out errorCount, ref ownerData)).Message);
             LoseConnection("ana=secreto");
             string error;
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => kgnNitus.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
+            LoseConnection("ana=secreto");
             Assert.Equal(0, Login("secreto", out dataOut, out error));
             Assert.Equal(0, dataOut);
         }
