@@ -31,8 +31,8 @@ namespace KGnNitusBD
         /// Endpoint values kept from Set_Appserver so the channel can be rebuilt with the same
         /// settings.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KGnNitus()
         {
@@ -46,7 +46,7 @@ namespace KGnNitusBD
         private void InicializaServer()
         {
 
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -63,13 +63,13 @@ namespace KGnNitusBD
         /// Each call releases the old channel and builds a new one. The values are stored first so
         /// that later re-logins use them.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             this.Dispose();
-            com = new ServiceWrapper<IKGnNitusWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKGnNitusWCF>(host, port).Channel;
 
         }
 
