@@ -134,7 +134,7 @@ namespace KGnNitusBD
             object[] tmpParams;
             // Any value that is not an array is wrapped in a one-element array, because the
             // service contract takes object[].
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 tmpParams = (object[])Params;
             }
@@ -149,7 +149,7 @@ namespace KGnNitusBD
                 // Params is reset to "" after every call. Values the service returns through
                 // tmpParams are not passed back to the caller.
                 Params = "";
-                return (retorno);
+                return retorno;
             }
             catch (FaultException fex)
             {
@@ -160,7 +160,7 @@ namespace KGnNitusBD
                 this.InicializaServer();
                 object retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmpParams, ref OwnerData);
                 Params = "";
-                return (retorno2);
+                return retorno2;
             }
             catch (System.TimeoutException)
             {
@@ -168,7 +168,7 @@ namespace KGnNitusBD
                 this.InicializaServer();
                 object retorno3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmpParams, ref OwnerData);
                 Params = "";
-                return (retorno3);
+                return retorno3;
             }
             catch (System.Exception ex)
             {
@@ -183,22 +183,22 @@ namespace KGnNitusBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] x;
+            object[] tmpData;
 
             // The cast runs before the try, so a Data value that is neither DBNull nor object[]
             // throws InvalidCastException straight to the caller.
             if (!(Data is DBNull))
             {
-                x = (object[])Data;
+                tmpData = (object[])Data;
             }
             else
             {
-                x = new object[1];
-                x[0] = "";
+                tmpData = new object[1];
+                tmpData[0] = "";
             }
             try
             {
-                return (com.AS_DataRequest(ProviderName, x));
+                return com.AS_DataRequest(ProviderName, tmpData);
             }
             catch (FaultException fex)
             {
@@ -208,7 +208,7 @@ namespace KGnNitusBD
             {
                 this.InicializaServer();
 
-                return (com.AS_DataRequest(ProviderName, x));
+                return com.AS_DataRequest(ProviderName, tmpData);
             }
 
             catch (System.TimeoutException tex)
@@ -370,10 +370,10 @@ namespace KGnNitusBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object[]. Any other value fails the cast and is rethrown as
                 // a COMException.
-                object[] x = ((object[])(p_data_in));
+                object[] tmpData = (object[])p_data_in;
 
                 object[] pDataOUT;
-                int iRetorno = com.ProgramLogin(x, out pDataOUT, out p_txtError);
+                int iRetorno = com.ProgramLogin(tmpData, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
 
                 return iRetorno;
@@ -545,8 +545,7 @@ namespace KGnNitusBD
             try
             {
                 object[] tmpData = (object[])pDataIN;
-                int iRetorno = com.GenerarRMT(tmpData);
-                return iRetorno;
+                return com.GenerarRMT(tmpData);
             }
             catch (FaultException fex)
             {
